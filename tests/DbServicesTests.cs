@@ -154,10 +154,10 @@ namespace Project.DvbIpTv.Services.SqlServerCE.Tests
 		}
 		
 		[Fact]
-		public void LoadThrowsOnEmptyResultAndOnNullColumn()
+		public void LoadReturnsNullOnEmptyResultAndThrowsOnNullColumn()
 		{
 			this.SaveThree();
-			Assert.Throws<InvalidOperationException>(() => DbServices.Load<Item>(this.dbFile, new SqlCeCommand("SELECT Data FROM Items WHERE 0 = 1"), "Data"));
+			Assert.Null(DbServices.Load<Item>(this.dbFile, new SqlCeCommand("SELECT Data FROM Items WHERE 0 = 1"), "Data"));
 			Assert.Throws<InvalidCastException>(() => DbServices.Load<Item>(this.dbFile, new SqlCeCommand("SELECT Data FROM Items WHERE Data IS NULL"), "Data"));
 		}
 		

@@ -43,9 +43,11 @@ namespace Project.DvbIpTv.Services.SqlServerCE
 				using (SqlCeDataReader reader = cmd.ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.SingleRow))
 				{
 					int num = reader.GetOrdinal(xmlDataColumnName);
-					// The result of Read is not checked, so an empty result set fails in GetValue
-					// rather than returning null.
-					reader.Read();
+					// An empty result set means a missing record, which returns null.
+					if (!reader.Read())
+					{
+						return (T)null;
+					}
 					object value2 = reader.GetValue(num);
 					// The column must hold binary data; a DBNull value fails this cast.
 					value = (byte[])value2;
@@ -299,8 +301,16 @@ namespace Project.DvbIpTv.Services.SqlServerCE
 			SqlCeConnection cn = DbServices.GetConnection(dbFile);
 			cmd.Connection = cn;
 			// CloseConnection ties the connection opened here to the reader, so the caller must
-			// dispose the reader to release it.
-			return cmd.ExecuteReader(CommandBehavior.CloseConnection | options);
+			// dispose the reader to release it. If the command fails, the connection is released here.
+			try
+			{
+				return cmd.ExecuteReader(CommandBehavior.CloseConnection | options);
+			}
+			catch
+			{
+				cn.Dispose();
+				throw;
+			}
 		}
 		
 		public static SqlCeDataReader ExecuteReader(SqlCeConnection cn, SqlCeCommand cmd, CommandBehavior options = CommandBehavior.Default)
