@@ -1,5 +1,3 @@
-using System.Reflection;
-
 /// <summary>
 /// Shared version and product strings; the three version constants are kept identical.
 /// </summary>

@@ -3,10 +3,8 @@ namespace Project.DvbIpTv.Services.SqlServerCE
 	using Project.DvbIpTv.Common.Serialization;
 	using System;
 	using System.Data;
-	using System.Data.Common;
 	using System.Data.SqlServerCe;
 	using System.IO;
-	using System.Resources;
 	
 	public class DbServices
 	{
