@@ -40,15 +40,14 @@ namespace Project.DvbIpTv.Services.SqlServerCE
 				}
 				using (SqlCeDataReader reader = cmd.ExecuteReader(CommandBehavior.SingleResult | CommandBehavior.SingleRow))
 				{
-					int num = reader.GetOrdinal(xmlDataColumnName);
+					int dataOrdinal = reader.GetOrdinal(xmlDataColumnName);
 					// An empty result set means a missing record, which returns null.
 					if (!reader.Read())
 					{
-						return (T)null;
+						return null;
 					}
-					object value2 = reader.GetValue(num);
 					// The column must hold binary data; a DBNull value fails this cast.
-					value = (byte[])value2;
+					value = (byte[])reader.GetValue(dataOrdinal);
 				}
 			}
 			using (MemoryStream mem = new MemoryStream(value))
@@ -67,8 +66,7 @@ namespace Project.DvbIpTv.Services.SqlServerCE
 			// the two-parameter Save splits data by size. Returns null when both are DBNull.
 			if (!reader.IsDBNull(dataIndex))
 			{
-				System.Data.SqlTypes.SqlBinary sqlData = reader.GetSqlBinary(dataIndex);
-				byte[] data = sqlData.Value;
+				byte[] data = reader.GetSqlBinary(dataIndex).Value;
 				return XmlSerialization.Deserialize<T>(data);
 			}
 			if (!reader.IsDBNull(dataAltIdex))
@@ -76,7 +74,7 @@ namespace Project.DvbIpTv.Services.SqlServerCE
 				byte[] data = reader.GetSqlBinary(dataAltIdex).Value;
 				return XmlSerialization.Deserialize<T>(data);
 			}
-			return (T)null;
+			return null;
 		}
 		
 		public static TData LoadData<TDbData, TData>(SqlCeDataReader reader, int dataIndex, int dataAltIdex, DbServices.LoadDataAction<TDbData, TData> load) where TDbData : class where TData : class
